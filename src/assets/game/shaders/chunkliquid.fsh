@@ -1,0 +1,2 @@
+// IxviBex: vendored engine chunkliquid.fsh
+uniform float specularStrength;

@@ -1,0 +1,1 @@
+// IxviBex: vendored engine fogandlight.fsh

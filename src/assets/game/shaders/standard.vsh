@@ -1,0 +1,1 @@
+// IxviBex: vendored engine standard.vsh
