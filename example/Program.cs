@@ -98,7 +98,7 @@ while ((line = Console.ReadLine()) != null)
                 break;
         }
     }
-    catch (Exception e) when (e is FormatException or ArgumentException or InvalidCastException or InvalidOperationException)
+    catch (Exception e) when (e is FormatException or ArgumentException or InvalidCastException or InvalidOperationException or IndexOutOfRangeException)
     {
         Console.WriteLine("cannot do that: " + e.Message);
     }
