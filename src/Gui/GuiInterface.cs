@@ -17,8 +17,7 @@ namespace IxviBex.Gui;
 /// </summary>
 public abstract class GuiInterface
 {
-    // Height of a switch row, and size of the Reset and Save buttons.
-    private const double RowH = 30;
+    // Size of the Reset and Save buttons.
     private const double ButtonW = 120;
     private const double ButtonH = 28;
 
@@ -90,11 +89,12 @@ public abstract class GuiInterface
     {
         SliderRowWidget.Layout rows = PageLayout.Rows;
         c.Add(new GuiElementStaticText(_capi, label, EnumTextOrientation.Left,
-            ElementBounds.Fixed(rows.X, y, SliderRowWidget.LabelWidth, RowH), GuiTheme.Body));
-        var toggle = new GuiElementSwitch(_capi, onToggle, ElementBounds.Fixed(rows.X + SliderRowWidget.LabelWidth, y, RowH, RowH));
+            ElementBounds.Fixed(rows.X, y, SliderRowWidget.LabelWidth, SliderRowWidget.RowH), GuiTheme.Body));
+        var toggle = new GuiElementSwitch(_capi, onToggle,
+            ElementBounds.Fixed(rows.X + SliderRowWidget.LabelWidth, y, SliderRowWidget.RowH, SliderRowWidget.RowH));
         toggle.SetValue(on);
         c.Add(toggle);
-        return y + RowH;
+        return y + SliderRowWidget.RowH;
     }
 
     /// <summary>A line of text, wrapped to the row width.</summary>

@@ -10,9 +10,9 @@ namespace IxviBex.Gui.Utils;
 
 internal static class SliderRowWidget
 {
-    /// Width of a row's label.
+    /// Width of a row's label, and height of a row.
     internal const double LabelWidth = 150;
-    private const double RowH = 30;
+    internal const double RowH = 30;
     private const double ValueW = 60;
     private const double ResetW = 70;
 
