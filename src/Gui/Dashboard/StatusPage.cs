@@ -27,7 +27,7 @@ internal sealed class StatusPage
     /// Client API, used to create every text element and button and to reach the clipboard in
     /// TryCopyLog.
     /// </summary>
-    private ICoreClientAPI ct;
+    private ICoreClientAPI _capi;
 
     /// <summary>The tab's title in the screen's navigation bar.</summary>
     public const string Title = "Status";
@@ -53,7 +53,7 @@ internal sealed class StatusPage
     /// <param name="capi">The client API.</param>
     public StatusPage(ICoreClientAPI capi)
     {
-        ct = capi;
+        _capi = capi;
     }
 
     /// <summary>
@@ -64,7 +64,7 @@ internal sealed class StatusPage
     /// <param name="refresh">Rebuilds the screen after the copy button got pressed.</param>
     public void BuildPage(GuiElementContainer c, Action refresh)
     {
-        PageLayout page = new PageLayout(ct, c);
+        PageLayout page = new PageLayout(_capi, c);
 
         // The problem count picks the layout: zero gives the all-clear card, anything else the
         // list, and it also picks singular or plural wording.
@@ -74,7 +74,7 @@ internal sealed class StatusPage
             // Each page call takes the current y and returns the y below what it placed, so the
             // card grows downward and CloseCard gets the final y to size it.
             double bottom = page.Title(page.OpenCard(0, CardStyle.Section), "All good");
-            bottom = page.Text(bottom, "IxviBex is working as it should and found no conflicts with other mods.", IxviBex.Gui.Utils.GuiTheme.Body);
+            bottom = page.Text(bottom, "IxviBex is working as it should and found no conflicts with other mods.", GuiTheme.Body);
             bottom = CopyButton(page, bottom, refresh);
             page.CloseCard(bottom);
             return;
@@ -83,15 +83,15 @@ internal sealed class StatusPage
         SliderRowWidget.Layout rows = PageLayout.Rows;
         // Every problem title is a single LabelStrong line, so its height is the same for all
         // entries and is measured once outside the loop.
-        double titleH = PageLayout.LineHeight(IxviBex.Gui.Utils.GuiTheme.LabelStrong);
+        double titleH = PageLayout.LineHeight(GuiTheme.LabelStrong);
 
         double y = page.Title(page.OpenCard(0, CardStyle.Section), items.Count == 1 ? "1 problem found" : $"{items.Count} problems found");
         y = page.Text(
             y,
             $"Please post the following {(items.Count == 1 ? "error" : "errors")} on the IxviBex mod page " +
                 $"and attach this log file. The {CopyLabel} button below copies the log, so you can paste it right into your post.",
-            IxviBex.Gui.Utils.GuiTheme.Body);
-        y = page.Text(y, "VintagestoryData/IxviBexLogs/conflicts.log", IxviBex.Gui.Utils.GuiTheme.SubTitle);
+            GuiTheme.Body);
+        y = page.Text(y, ConflictReport.LogPath, GuiTheme.SubTitle);
         y = CopyButton(page, y, refresh);
 
         // One light band behind every second problem.
@@ -101,7 +101,7 @@ internal sealed class StatusPage
         {
             // Measured at the same width the detail element gets below, so the box height matches
             // the wrapped text.
-            double textH = PageLayout.MeasureTextHeight(entry.Detail, IxviBex.Gui.Utils.GuiTheme.Body, rows.Width);
+            double textH = PageLayout.MeasureTextHeight(entry.Detail, GuiTheme.Body, rows.Width);
             // Example: a title 20 high and a detail wrapping to 36 give a box of 4 + 20 + 2 + 36 +
             // 4 = 66.
             double boxH = ItemPadY + titleH + LineGap + textH + ItemPadY;
@@ -111,10 +111,10 @@ internal sealed class StatusPage
             y = page.ListItem(y, boxH, top =>
             {
                 double py = top + ItemPadY;
-                c.Add(new GuiElementStaticText(ct, entry.Title, EnumTextOrientation.Left,
-                        ElementBounds.Fixed(rows.X, py, rows.Width, titleH), IxviBex.Gui.Utils.GuiTheme.LabelStrong));
-                c.Add(new GuiElementStaticText(ct, entry.Detail, EnumTextOrientation.Left,
-                        ElementBounds.Fixed(rows.X, py + titleH + LineGap, rows.Width, textH), IxviBex.Gui.Utils.GuiTheme.Body));
+                c.Add(new GuiElementStaticText(_capi, entry.Title, EnumTextOrientation.Left,
+                        ElementBounds.Fixed(rows.X, py, rows.Width, titleH), GuiTheme.LabelStrong));
+                c.Add(new GuiElementStaticText(_capi, entry.Detail, EnumTextOrientation.Left,
+                        ElementBounds.Fixed(rows.X, py + titleH + LineGap, rows.Width, textH), GuiTheme.Body));
             }, ItemGap);
         }
 
@@ -135,7 +135,7 @@ internal sealed class StatusPage
 
         return page.Place(y, ButtonH, top =>
         {
-            page.Container.Add(ScrollListElements.SmallButton(ct, label,
+            page.Container.Add(ScrollListElements.SmallButton(_capi, label,
                 new ActionConsumable(() =>
                 {
                     // Setting _copyResult before refresh is what lets the rebuilt page's
@@ -155,7 +155,7 @@ internal sealed class StatusPage
         // button shows as "Copy failed".
         try
         {
-            ct.Input.ClipboardText = ConflictReport.LogText();
+            _capi.Input.ClipboardText = ConflictReport.LogText();
             return true;
         }
         catch (Exception)
