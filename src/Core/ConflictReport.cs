@@ -451,11 +451,11 @@ internal static class ConflictReport
         bool ours = IsOurs(api, file) || (terrainVertex && IsOurs(api, file.Replace(".vsh", ".fsh")));
         // Handled only when ours is in use and every other copy belongs to the single mod ID
         // compared here; the report then adds "(handled)".
-        bool notMyProblem = terrainVertex && ours && others.All(o => ModOf(api, o)?.Info.ModID == "distantvistas");
+        bool handled = terrainVertex && ours && others.All(o => ModOf(api, o)?.Info.ModID == "distantvistas");
         // Several copies from one mod collapse into one name.
         string mods = string.Join(", ", others.Select(o => NameOf(api, o)).Distinct());
         // Applied when the winning game asset still carries the marker, otherwise Conflict.
-        Conflicts.Add(new(file, ours ? ShaderState.Applied : ShaderState.Conflict, mods, notMyProblem));
+        Conflicts.Add(new(file, ours ? ShaderState.Applied : ShaderState.Conflict, mods, handled));
     }
 
     /// Checks other mods' copies of the shader includes our shaders use.
@@ -660,8 +660,7 @@ internal static class ConflictReport
     {
         foreach (MethodBase method in Harmony.GetAllPatchedMethods())
         {
-            var info = Harmony.GetPatchInfo(method);
-            var owners = info?.Owners;
+            var owners = Harmony.GetPatchInfo(method)?.Owners;
             // Only methods that IxviBex itself patches are of interest.
             if (owners == null || !owners.Contains(OwnModId))
             {
@@ -724,7 +723,7 @@ internal static class ConflictReport
             lines.Add($"{conflict.File,-22}{conflict.Mods}{(conflict.Handled ? " (handled)" : "")}");
             if (state == ShaderState.Conflict)
             {
-                lines.Add(conflict.Include ? "  Shaders including it may fail to compile or look wrong."
+                lines.Add(conflict.Include ? "  " + IncludeRisk
                     : "  off: " + (conflict.Off.Length != 0 ? string.Join(", ", conflict.Off) : "nothing"));
             }
         }
@@ -754,7 +753,6 @@ internal static class ConflictReport
 
     private static StatusEntry Entry(ShaderConflict c)
     {
-        string title = c.File;
         string detail;
         // Applied rows differ by Handled: with it IxviBex's copy matches the other mod's, without
         // it the other mod may lose its own change.
@@ -770,7 +768,7 @@ internal static class ConflictReport
         {
             detail = $"{c.Mods} ships its own copy. IxviBex's is in use, so {c.Mods} may be missing a change of its own.";
         }
-        return new(title, detail);
+        return new(c.File, detail);
     }
 
     private static string OffSentence(ShaderConflict c)
