@@ -58,7 +58,7 @@ public class WaterSettingsPage : GuiInterface
         var v = _cfg.Water;
         var def = new WaterConfig();
         y = Row(c, y, "Strength", (int)Math.Round(v.Strength * ScaleStrength), 0, 300, 10,
-            ScaleStrength, "F2", val => { _cfg.Water.Strength = val / 100f; _onChanged(_cfg); return true; },
+            ScaleStrength, "F2", val => { _cfg.Water.Strength = val / (float)ScaleStrength; _onChanged(_cfg); return true; },
             (int)Math.Round(def.Strength * ScaleStrength));
         // Steps and Downsample are stored as the slider's whole number with scale 1; Downsample's
         // 1..8 matches the range in the WaterConfig summary.
@@ -67,19 +67,19 @@ public class WaterSettingsPage : GuiInterface
         y = Row(c, y, "Downsample",    v.Downsample,                      1, 8, 1, 1,
             "F0", val => { _cfg.Water.Downsample = val; _onChanged(_cfg); return true; }, def.Downsample);
         y = Row(c, y, "Distortion", (int)Math.Round(v.Distortion * ScaleDistort), 0, 500, 10,
-            ScaleDistort, "F2", val => { _cfg.Water.Distortion = val / 100f; _onChanged(_cfg); return true; },
+            ScaleDistort, "F2", val => { _cfg.Water.Distortion = val / (float)ScaleDistort; _onChanged(_cfg); return true; },
             (int)Math.Round(def.Distortion * ScaleDistort));
         y = Row(c, y, "Land Saturation", (int)Math.Round(v.LandSaturation * ScaleSat), 0, 300, 10,
-            ScaleSat, "F2", val => { _cfg.Water.LandSaturation = val / 100f; _onChanged(_cfg); return true; },
+            ScaleSat, "F2", val => { _cfg.Water.LandSaturation = val / (float)ScaleSat; _onChanged(_cfg); return true; },
             (int)Math.Round(def.LandSaturation * ScaleSat));
         y = Row(c, y, "Blur", (int)Math.Round(v.Blur * ScaleBlur), 0, 300, 10, ScaleBlur, "F2",
-            val => { _cfg.Water.Blur = val / 100f; _onChanged(_cfg); return true; },
+            val => { _cfg.Water.Blur = val / (float)ScaleBlur; _onChanged(_cfg); return true; },
             (int)Math.Round(def.Blur * ScaleBlur));
         // The TAA switch sits between Blur and Grain and applies as soon as it is flipped, like
         // the sliders.
         y = Toggle(c, y, "Temporal AA", v.Taa, on => { _cfg.Water.Taa = on; _onChanged(_cfg); });
         y = Row(c, y, "Grain", (int)Math.Round(v.Grain * ScaleGrain), 0, 100, 1, ScaleGrain,
-            "F2", val => { _cfg.Water.Grain = val / 100f; _onChanged(_cfg); return true; },
+            "F2", val => { _cfg.Water.Grain = val / (float)ScaleGrain; _onChanged(_cfg); return true; },
             (int)Math.Round(def.Grain * ScaleGrain));
 
         // Debug switch of the ssr pass, only visible when the debug gate is on.
@@ -103,7 +103,7 @@ public class WaterSettingsPage : GuiInterface
         y = Row(c, y, "Cubemap Res", v.Resolution, 32, 512, 32, 1,
             "F0", val => { _cfg.Water.Cubemap.Resolution = val; _onChanged(_cfg); return true; }, def.Resolution);
         y = Row(c, y, "Cubemap Strength", (int)Math.Round(v.Strength * ScaleEnv), 0, 100, 5, ScaleEnv,
-            "F2", val => { _cfg.Water.Cubemap.Strength = val / 100f; _onChanged(_cfg); return true; },
+            "F2", val => { _cfg.Water.Cubemap.Strength = val / (float)ScaleEnv; _onChanged(_cfg); return true; },
             (int)Math.Round(def.Strength * ScaleEnv));
         // Stored as the slider's whole number, from 4 to 96 in steps of 2.
         y = Row(c, y, "Cubemap Min Dist", (int)Math.Round(v.MinDistance), 4, 96, 2, 1,
