@@ -167,28 +167,28 @@ public sealed class WorldFogFeature : IModFeature, IDisposable, IUniformSource
             float bl = Luma(br, bg, bb);
             // Pushes each channel 1.7 times farther from the luma: a grey input stays grey,
             // colored fog gets a stronger hue, and values may leave 0..1 until clamped below.
-            float bRr = bl + (br - bl) * 1.7f;
-            float bRg = bl + (bg - bl) * 1.7f;
-            float bRb = bl + (bb - bl) * 1.7f;
+            float satR = bl + (br - bl) * 1.7f;
+            float satG = bl + (bg - bl) * 1.7f;
+            float satB = bl + (bb - bl) * 1.7f;
 
             // The sun side moves the base color halfway toward the sun color, warmer and brighter at sunrise/sunset.
             float lum = dayK * (1f + 0.25f * warm);
             // Moves 55% of the way to the sun color; at full warmth red gains 35%, green 5% and
             // blue loses 25%. Example: warm 1 at full daylight gives lum 1.25.
-            _colSun.X = GameMath.Clamp((bRr + (cr - bRr) * 0.55f) * (1f + 0.35f * warm) * lum, 0f, 1f);
-            _colSun.Y = GameMath.Clamp((bRg + (cg - bRg) * 0.55f) * (1f + 0.05f * warm) * lum, 0f, 1f);
-            _colSun.Z = GameMath.Clamp((bRb + (cb - bRb) * 0.55f) * (1f - 0.25f * warm) * lum, 0f, 1f);
+            _colSun.X = GameMath.Clamp((satR + (cr - satR) * 0.55f) * (1f + 0.35f * warm) * lum, 0f, 1f);
+            _colSun.Y = GameMath.Clamp((satG + (cg - satG) * 0.55f) * (1f + 0.05f * warm) * lum, 0f, 1f);
+            _colSun.Z = GameMath.Clamp((satB + (cb - satB) * 0.55f) * (1f - 0.25f * warm) * lum, 0f, 1f);
 
             // The opposite side shifts the base toward a cooler counterpart (red and green reduced,
             // blue raised), saturated around its own luminance and darkened at sunrise/sunset.
-            float countR = bRr * 0.7f, countG = bRg * 0.82f, countB = bRb * 1.2f;
-            float cl = Luma(countR, countG, countB);
+            float coolR = satR * 0.7f, coolG = satG * 0.82f, coolB = satB * 1.2f;
+            float cl = Luma(coolR, coolG, coolB);
             // Darkens the cool side by up to 35% at full warmth on top of the night dimming;
             // example: warm 1 and dayK 1 give 0.65.
             float oDim = dayK * (1f - 0.35f * warm);
-            _colOpp.X = GameMath.Clamp((cl + (countR - cl) * 1.25f) * oDim, 0f, 1f);
-            _colOpp.Y = GameMath.Clamp((cl + (countG - cl) * 1.25f) * oDim, 0f, 1f);
-            _colOpp.Z = GameMath.Clamp((cl + (countB - cl) * 1.25f) * oDim, 0f, 1f);
+            _colOpp.X = GameMath.Clamp((cl + (coolR - cl) * 1.25f) * oDim, 0f, 1f);
+            _colOpp.Y = GameMath.Clamp((cl + (coolG - cl) * 1.25f) * oDim, 0f, 1f);
+            _colOpp.Z = GameMath.Clamp((cl + (coolB - cl) * 1.25f) * oDim, 0f, 1f);
 
             // The horizontal direction of the sun, normalized in XZ.
             // When the sun is directly above, the horizontal projection shrinks near 0.
