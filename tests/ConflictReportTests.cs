@@ -1,5 +1,5 @@
 /*
- * The conflict check at level load (J1 to J4) and the rules it rests on, run through IxviBexSystem
+ * The conflict check at level load and the rules it rests on, run through IxviBexSystem
  * on the API stand-in.
  */
 using System.Collections.Generic;

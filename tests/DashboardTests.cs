@@ -1,5 +1,5 @@
 /*
- * The dashboard (J6 to J9): the Status tab, the two settings pages and the settings file, run
+ * The dashboard: the Status tab, the two settings pages and the settings file, run
  * through IxviBexSystem on the API stand-in as a player would use them.
  */
 using System.IO;

@@ -1,5 +1,5 @@
 /*
- * World fog reaching the engine's programs through the uniform hook (J5), run through IxviBexSystem
+ * World fog reaching the engine's programs through the uniform hook, run through IxviBexSystem
  * on the API stand-in.
  */
 using System.Linq;
